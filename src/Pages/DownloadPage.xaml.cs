@@ -1,4 +1,3 @@
-using DiskHelper;
 using Ionic.Zip;
 using RentaZo.Helpers;
 using RentaZo.Models;
