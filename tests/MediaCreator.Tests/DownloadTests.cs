@@ -86,8 +86,7 @@ namespace RentaZo.Tests
                 Assert.Equal(3, server.Requests.Count);
                 Assert.Equal("/down/fw.bin bytes=0-", server.Requests[0]);
                 Assert.Equal("/half/fw.bin bytes=0-", server.Requests[1]);
-                Assert.StartsWith("/amazonaws.com/fw.bin bytes=", server.Requests[2]);
-                Assert.NotEqual("/amazonaws.com/fw.bin bytes=0-", server.Requests[2]);
+                Assert.Equal("/amazonaws.com/fw.bin bytes=100000-", server.Requests[2]);
             }
         }
 

@@ -94,15 +94,10 @@ namespace RentaZo.Tests
                 response.StatusCode = 206;
                 response.AddHeader("Content-Range", "bytes " + start + "-" + (body.Length - 1) + "/" + body.Length);
             }
-            response.ContentLength64 = body.Length - start;
-            if (route.Value == Reply.StopHalfway)
-            {
-                response.OutputStream.Write(body, start, (body.Length - start) / 2);
-                response.OutputStream.Flush();
-                response.Abort();
-                return;
-            }
-            response.OutputStream.Write(body, start, body.Length - start);
+            // A mirror that stops halfway ends its answer after half of what was asked.
+            int length = route.Value == Reply.StopHalfway ? (body.Length - start) / 2 : body.Length - start;
+            response.ContentLength64 = length;
+            response.OutputStream.Write(body, start, length);
             response.Close();
         }
 
