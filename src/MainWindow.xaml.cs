@@ -2,7 +2,6 @@ using RentaZo.Helpers;
 using RentaZo.Pages;
 using System;
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Interop;
 using System.Windows.Navigation;
 
@@ -32,40 +31,29 @@ namespace RentaZo
         /// </summary>
         private void Page_OnChangePage(PAGE_ID pageId)
         {
-            Page page = null;
+            IPage page = null;
             switch (pageId)
             {
                 case PAGE_ID.SELECT_LANGUAGE:
-                    SelectLanguagePage language = new SelectLanguagePage();
-                    language.OnChangePage += Page_OnChangePage;
-                    page = language;
+                    page = new SelectLanguagePage();
                     break;
                 case PAGE_ID.SELECT_DEVICE:
-                    SelectDevicePage device = new SelectDevicePage();
-                    device.OnChangePage += Page_OnChangePage;
-                    page = device;
+                    page = new SelectDevicePage();
                     break;
                 case PAGE_ID.SELECT_FIRMWARE:
-                    SelectFirmwarePage firmware = new SelectFirmwarePage();
-                    firmware.OnChangePage += Page_OnChangePage;
-                    page = firmware;
+                    page = new SelectFirmwarePage();
                     break;
                 case PAGE_ID.SELECT_MEDIA:
-                    SelectMediaPage media = new SelectMediaPage();
-                    media.OnChangePage += Page_OnChangePage;
-                    page = media;
+                    page = new SelectMediaPage();
                     break;
                 case PAGE_ID.DOWNLOAD:
-                    DownloadPage download = new DownloadPage();
-                    download.OnChangePage += Page_OnChangePage;
-                    page = download;
+                    page = new DownloadPage();
                     break;
                 case PAGE_ID.COMPLETE:
-                    CompletePage complete = new CompletePage();
-                    complete.OnChangePage += Page_OnChangePage;
-                    page = complete;
+                    page = new CompletePage();
                     break;
             }
+            page.OnChangePage += Page_OnChangePage;
             frame.Navigate(page);
         }
 

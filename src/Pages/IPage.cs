@@ -4,6 +4,8 @@ namespace RentaZo.Pages
 {
     public interface IPage
     {
+        event MainWindow.ChangePage OnChangePage;
+
         void requestDimming(Boolean isDimming);
     }
 
