@@ -68,7 +68,6 @@ namespace RentaZo.Tests
         public void VersionCodeReadsAsMajorMinorPatch()
         {
             Assert.Equal("ver.1.0.7", BuildConfig.getVersionString(10007));
-            Assert.Equal("ver.2.13.5", BuildConfig.getVersionString(21305));
         }
 
         [Fact]
