@@ -146,6 +146,12 @@ namespace RentaZo.Helpers
                 isDownloadSucceeded = await TryDownload(url, isLastUrl);
             } while (!isDownloadSucceeded && !isLastUrl);
 
+            // The progress task ends by itself at 100 %; a run that ends below it stops the task here.
+            if (!isDownloadSucceeded)
+            {
+                mCancellationTokenSource.Cancel();
+            }
+
             // An empty string means success; a cancelled run also reports "failed".
             OnCompleted(isDownloadSucceeded ? "" : "failed");
 
@@ -172,7 +178,7 @@ namespace RentaZo.Helpers
             {
                 // ダウンロード完了までループ
                 int percentage = 0;
-                // Runs until the percentage reaches 100 or the token is cancelled.
+                // Runs until the percentage reaches 100 or the token is cancelled, as a failed run does.
                 while (percentage < 100)
                 {
                     Thread.Sleep(PROGRESS_TIME_MS);

@@ -18,6 +18,7 @@ namespace RentaZo.Tests
             public bool Result;
             public long Started = -1;
             public string Completed;
+            public int Progress;
         }
 
         private static async Task<Run> download(FwItem item)
@@ -25,11 +26,9 @@ namespace RentaZo.Tests
             Run run = new Run();
             ResumeDownloader downloader = new ResumeDownloader();
             downloader.OnStarted += size => run.Started = size;
-            downloader.OnProgressChanged += percent => { };
+            downloader.OnProgressChanged += percent => run.Progress++;
             downloader.OnCompleted += error => run.Completed = error;
             run.Result = await downloader.StartDownloadSync(item);
-            // Ends its progress task, which runs until 100 %.
-            downloader.Cancel();
             return run;
         }
 
@@ -103,6 +102,11 @@ namespace RentaZo.Tests
                 Assert.False(run.Result);
                 Assert.Equal("failed", run.Completed);
                 Assert.Equal(2, server.Requests.Count);
+                // The progress task stops with the run.
+                await Task.Delay(300);
+                int progress = run.Progress;
+                await Task.Delay(500);
+                Assert.Equal(progress, run.Progress);
             }
         }
 
