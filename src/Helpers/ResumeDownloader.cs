@@ -295,12 +295,19 @@ namespace RentaZo.Helpers
                     webRequest.Timeout = HTTP_CONNECTION_TIMEOUT_MS;
                 }
 
-                // Asks for bytes from iExistLen to the end. Appending relies on the server
-                // returning only that range.
+                // Asks for bytes from iExistLen to the end.
                 webRequest.AddRange(iExistLen);
                 using (HttpWebResponse webResponse = (HttpWebResponse)webRequest.GetResponse())
                 using (var resStream = webResponse.GetResponseStream())
                 {
+                    // A mirror that ignores the range sends the whole file, so it is written from the start.
+                    if (iExistLen > 0 && webResponse.StatusCode != HttpStatusCode.PartialContent)
+                    {
+                        outfile.Close();
+                        outfile = new FileStream(mTargetFilename, FileMode.Create, FileAccess.Write, FileShare.ReadWrite);
+                        mDownloadItem.StartPosition = 0;
+                    }
+
                     if (HTTP_CONNECTION_TIMEOUT_MS > 0)
                     {
                         resStream.ReadTimeout = HTTP_CONNECTION_TIMEOUT_MS;

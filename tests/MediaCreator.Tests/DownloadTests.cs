@@ -90,6 +90,25 @@ namespace RentaZo.Tests
         }
 
         [Fact]
+        public async Task AMirrorThatIgnoresTheRangeWritesTheFileFromTheStart()
+        {
+            byte[] file = body(200000);
+            using (LocalServer server = new LocalServer())
+            {
+                server.Add("/half/fw.bin", file, Reply.StopHalfway);
+                server.Add("/whole/fw.bin", file, Reply.IgnoreRange);
+                FwItem item = new FwItem() { Actual_content_size = file.Length, Urls = new List<string>() {
+                    server.Prefix + "half/fw.bin", server.Prefix + "whole/fw.bin" } };
+
+                Run run = await download(item);
+
+                Assert.True(run.Result);
+                Assert.Equal("/whole/fw.bin bytes=100000-", server.Requests[1]);
+                Assert.Equal(file, File.ReadAllBytes(Path.Combine("temp", "fw.bin")));
+            }
+        }
+
+        [Fact]
         public async Task EveryMirrorFailingReportsFailed()
         {
             using (LocalServer server = new LocalServer())

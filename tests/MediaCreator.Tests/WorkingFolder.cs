@@ -24,11 +24,11 @@ namespace RentaZo.Tests
         }
     }
 
-    public enum Reply { Whole, NotFound, StopHalfway }
+    public enum Reply { Whole, NotFound, StopHalfway, IgnoreRange }
 
     /// <summary>
-    /// Serves bytes on 127.0.0.1, answers a Range request with 206, and keeps "path range" of each
-    /// request in order.
+    /// Serves bytes on 127.0.0.1, answers a Range request with 206 unless told to ignore it, and
+    /// keeps "path range" of each request in order.
     /// </summary>
     public sealed class LocalServer : IDisposable
     {
@@ -88,7 +88,7 @@ namespace RentaZo.Tests
             }
             byte[] body = route.Key;
             int start = 0;
-            if (range != null)
+            if (range != null && route.Value != Reply.IgnoreRange)
             {
                 start = int.Parse(range.Substring("bytes=".Length).TrimEnd('-'));
                 response.StatusCode = 206;
