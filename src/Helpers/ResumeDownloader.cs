@@ -265,6 +265,7 @@ namespace RentaZo.Helpers
                 if (iExistLen == mFirmware.Actual_content_size)
                 {
                     Log.i("Download", "Already downloaded !");
+                    outfile.Close();
                     return true;
                 }
             }
