@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Net.Http;
 using System.Net.Http.Handlers;
+using System.Threading;
 
 namespace RentaZo.Helpers
 {
@@ -18,6 +19,7 @@ namespace RentaZo.Helpers
         private BackgroundWorker mWorker;
         private List<string> urls;
         private string targetFolder;
+        private CancellationTokenSource mCancellationTokenSource;
 
         public event Started OnStarted;
         public event ProgressChanged OnProgressChanged;
@@ -42,6 +44,7 @@ namespace RentaZo.Helpers
 
             this.urls = urls;
             this.targetFolder = targetFolder;
+            mCancellationTokenSource = new CancellationTokenSource();
 
             // BackgroundWorker throws if a previous run is still busy.
             mWorker.RunWorkerAsync();
@@ -50,6 +53,7 @@ namespace RentaZo.Helpers
         public void cancel()
         {
             mWorker.CancelAsync();
+            mCancellationTokenSource?.Cancel();
         }
 
         /// <summary>
@@ -58,18 +62,18 @@ namespace RentaZo.Helpers
         /// </summary>
         private async void worker_DoWork(object sender, DoWorkEventArgs e)
         {
-            // Anything already in targetFolder is deleted, so this helper never resumes.
-            if (System.IO.Directory.Exists(targetFolder))
-            {
-                System.IO.Directory.Delete(targetFolder, true);
-            }
-            System.IO.Directory.CreateDirectory(targetFolder);
-
-            string url = urls[0];
-            string localpath = System.IO.Path.GetFullPath(System.IO.Path.Combine(targetFolder, Util.getFilenameFromUrl(url)));
-
             try
             {
+                // Anything already in targetFolder is deleted, so this helper never resumes.
+                if (System.IO.Directory.Exists(targetFolder))
+                {
+                    System.IO.Directory.Delete(targetFolder, true);
+                }
+                System.IO.Directory.CreateDirectory(targetFolder);
+
+                string url = urls[0];
+                string localpath = System.IO.Path.GetFullPath(System.IO.Path.Combine(targetFolder, Util.getFilenameFromUrl(url)));
+
                 ProgressMessageHandler pm = new ProgressMessageHandler(new HttpClientHandler());
                 pm.HttpReceiveProgress += ProgressMessageHandler_HttpReceiveProgress;
 
@@ -79,7 +83,7 @@ namespace RentaZo.Helpers
                     // The content length is always reported as 0.
                     OnStarted(0);
 
-                    await (await client.GetStreamAsync(url)).CopyToAsync(filestream);
+                    await (await client.GetStreamAsync(url)).CopyToAsync(filestream, 81920, mCancellationTokenSource.Token);
                 }
                 OnCompleted(null);
             }

@@ -154,5 +154,34 @@ namespace RentaZo.Tests
                 Assert.Equal(new[] { "/first/fw.bin " }, server.Requests);
             }
         }
+
+        /// <summary>
+        /// A cancel stops the transfer, and a target folder that can't be made is reported too.
+        /// </summary>
+        [Fact]
+        public async Task DownloadHelperReportsACancelAndAFolderItCannotMake()
+        {
+            byte[] file = body(20000000);
+            string notAFolder = Path.GetFullPath("helper-file");
+            File.WriteAllText(notAFolder, "file");
+            using (LocalServer server = new LocalServer())
+            {
+                server.Add("/big/fw.bin", file);
+                foreach (string folder in new[] { Path.GetFullPath("helper-cancel"), notAFolder })
+                {
+                    TaskCompletionSource<string> completed = new TaskCompletionSource<string>();
+                    DownloadHelper helper = new DownloadHelper();
+                    helper.OnStarted += size => { };
+                    helper.OnProgressChanged += percent => helper.cancel();
+                    helper.OnCompleted += error => completed.TrySetResult(error);
+
+                    helper.start(new List<string>() { server.Prefix + "big/fw.bin" }, folder);
+
+                    Assert.Same(completed.Task, await Task.WhenAny(completed.Task, Task.Delay(20000)));
+                    Assert.NotNull(await completed.Task);
+                }
+                Assert.True(new FileInfo(Path.Combine("helper-cancel", "fw.bin")).Length < file.Length);
+            }
+        }
     }
 }
