@@ -21,7 +21,7 @@ namespace RentaZo.Models {
 
         public override string ToString() {
             return "AppItem{" +
-                    "url: " + DictionaryToString(Url) +
+                    "url: " + (Url == null ? "null" : DictionaryToString(Url)) +
                     ", version: " + Version +
                     "}";
         }
@@ -34,7 +34,7 @@ namespace RentaZo.Models {
             foreach (KeyValuePair<string, string> keyValues in dictionary) {
                 dictionaryString += keyValues.Key + " : " + keyValues.Value + ", ";
             }
-            return dictionaryString.TrimEnd(',', ' ') + "}";
+            return (dictionary.Count > 0 ? dictionaryString.Substring(0, dictionaryString.Length - 2) : dictionaryString) + "}";
         }
 
         /// <summary>

@@ -11,10 +11,13 @@ namespace RentaZo.Models {
         public Dictionary<string, string> Release_notes { get; set; }
         /// <summary>
         /// All three strings must be non-empty and every release note must be non-empty.
-        /// Release_notes must not be null. An empty map passes.
+        /// A null Release_notes fails; an empty map passes.
         /// </summary>
         public bool isValid() {
             bool isValid = !string.IsNullOrEmpty(Name) && !string.IsNullOrEmpty(Model) && !string.IsNullOrEmpty(Image);
+            if (Release_notes == null) {
+                return false;
+            }
             foreach (string note in Release_notes.Values) {
                 if (string.IsNullOrEmpty(note)) {
                     isValid = false;

@@ -119,7 +119,7 @@ namespace RentaZo.Models {
                 ", TotalReadBytes: " + TotalReadBytes +
                 ", ALive: " + ALive +
                 ", NotALiveCount: " + NotALiveCount +
-                ", Task: " + Task.CurrentId +
+                ", Task: " + Task?.Id +
                 ", TargetFolder: " + TargetFolder +
                 ", TargetFilename: " + TargetFilename +
                 "}";

@@ -49,6 +49,8 @@ namespace RentaZo.Tests
             Assert.Equal("http://127.0.0.1/en", app.getUrl("fr-FR"));
             app.Url.Remove("default");
             Assert.False(AppItem.isValid(app));
+            app.Url = null;
+            Assert.Equal("AppItem{url: null, version: 10007}", app.ToString());
         }
 
         [Fact]
@@ -61,6 +63,9 @@ namespace RentaZo.Tests
             Assert.False(device.isValid());
             device.Release_notes["default"] = "http://127.0.0.1/notes";
             device.Image = "";
+            Assert.False(device.isValid());
+            device.Image = "/Resources/img_stick.png";
+            device.Release_notes = null;
             Assert.False(device.isValid());
         }
 
