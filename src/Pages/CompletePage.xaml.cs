@@ -27,8 +27,9 @@ namespace RentaZo.Pages {
         /// has loaded.
         /// </summary>
         private async void updateImages() {
-            // Below app version 10003, three fixed localized images are used.
-            if ((await Config.GetAppItem()).Version < 10003) {
+            // Below app version 10003, three fixed localized images are used. An app item that
+            // could not be read counts as newer.
+            if ((await Config.GetAppItem())?.Version < 10003) {
                 result.setItems(new List<string>() {
                     LocalStringResource.GetInstance()["IMG_STICK_01"],
                     LocalStringResource.GetInstance()["IMG_STICK_02"],
@@ -36,10 +37,10 @@ namespace RentaZo.Pages {
                 });
             }
             else {
-                Dictionary<string, List<string>> tutorialList = App.getStorage().fwItem.Tutorial_images;
+                Dictionary<string, List<string>> tutorialList = App.getStorage().fwItem.Tutorial_images ?? new Dictionary<string, List<string>>();
                 // The image list for the current culture is used, falling back to "default". If
-                // neither key exists, this throws KeyNotFoundException.
-                List<string> currentImage = tutorialList.ContainsKey(LocalStringResource.GetInstance().CurrentCulture) ? tutorialList[LocalStringResource.GetInstance().CurrentCulture] : tutorialList["default"];
+                // neither key exists, no image is shown and the buttons appear at once.
+                List<string> currentImage = tutorialList.ContainsKey(LocalStringResource.GetInstance().CurrentCulture) ? tutorialList[LocalStringResource.GetInstance().CurrentCulture] : tutorialList.ContainsKey("default") ? tutorialList["default"] : new List<string>();
                 result.setItems(currentImage);
             }
         }
