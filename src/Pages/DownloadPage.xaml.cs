@@ -35,7 +35,7 @@ namespace RentaZo.Pages
         private string volume;
         private bool mUpdate;
 
-        private bool usbDetached = false, isError = false;
+        private bool usbDetached = false, isError = false, downloadStarted = false;
 
         public DownloadPage() {
             InitializeComponent();
@@ -150,12 +150,14 @@ namespace RentaZo.Pages
         }
 
         /// <summary>
-        /// The download starts when the page renders. RunWorkerAsync throws
-        /// InvalidOperationException if mDownloadWorker is still busy.
+        /// The download starts when the page first renders; a later render leaves it running.
         /// </summary>
         protected override void OnRender(DrawingContext drawingContext) {
             base.OnRender(drawingContext);
-            startDownload();
+            if (!downloadStarted) {
+                downloadStarted = true;
+                startDownload();
+            }
         }
 
         /// <summary>
@@ -289,14 +291,15 @@ namespace RentaZo.Pages
             }
             FileInfo fi = new FileInfo(path);
 
-            // MD5 is checked before size. Either mismatch shows the retryable dialog.
+            // MD5 is checked before size. Either mismatch shows the retryable dialog, which clears
+            // isError when the user answers.
             if (fwItem.Md5 != actualMd5) {
-                showErrorDialog(0, Error.ERR_DOWNLOAD_INVALID_MD5);
                 isError = true;
+                showErrorDialog(0, Error.ERR_DOWNLOAD_INVALID_MD5);
             }
             else if (fi.Length != fwItem.Actual_content_size) {
-                showErrorDialog(0, Error.ERR_DOWNLOAD_INVALID_SIZE);
                 isError = true;
+                showErrorDialog(0, Error.ERR_DOWNLOAD_INVALID_SIZE);
             }
             else {
                 // Copy items go straight to the drive. All other items are extracted into temp
@@ -326,11 +329,11 @@ namespace RentaZo.Pages
         }
 
         private void ExtractProgressChanged(object sender, ProgressChangedEventArgs e) {
-            // ProgressPercentage here holds bytes, not percent. The current entry's progress is
+            // UserState holds the bytes done of the current entry, as a long. That progress is
             // scaled to its compressed size and added to the entries already finished. Example:
             // 4,000 of 8,000 bytes, compressed size 2,000, and 10,000 done before gives 11,000.
             // The clamp keeps the value within Maximum.
-            long progressSize = (long)(((double)e.ProgressPercentage / (double)CurrentfileSize) * compressedSize) + extractedSizeTotal;
+            long progressSize = (long)(((double)(long)e.UserState / (double)CurrentfileSize) * compressedSize) + extractedSizeTotal;
             if (progressSize > fileSize) {
                 progressSize = fileSize;
             }
@@ -391,7 +394,7 @@ namespace RentaZo.Pages
             if (e.TotalBytesToTransfer > 0) {
                 CurrentfileSize = e.TotalBytesToTransfer;
                 long totalExtractSize = e.BytesTransferred;
-                extractFile.ReportProgress((int)totalExtractSize);
+                extractFile.ReportProgress(0, totalExtractSize);
             }
         }
 
@@ -410,7 +413,7 @@ namespace RentaZo.Pages
         private void MoveProgressChanged(object sender, ProgressChangedEventArgs e) {
             // The byte count within the current file is added to sendSize, the sum of finished
             // files. Example: 3,000,000 finished plus 500,000 into the next gives 3,500,000.
-            long progressSize = e.ProgressPercentage + sendSize;
+            long progressSize = (long)e.UserState + sendSize;
             if (progressSize > fileNums) {
                 progressSize = fileNums;
             }
@@ -468,7 +471,7 @@ namespace RentaZo.Pages
                             int len = fsread.Read(Buffer, 0, Buffer.Length);
                             sendByte += len;
                             fswrite.Write(Buffer, 0, len);
-                            FileMove.ReportProgress((int)sendByte);
+                            FileMove.ReportProgress(0, sendByte);
                         }
                         fswrite.Flush();
                         fswrite.Close();
@@ -531,7 +534,7 @@ namespace RentaZo.Pages
                                 int len = fsread.Read(Buffer, 0, Buffer.Length);
                                 sendByte += len;
                                 fswrite.Write(Buffer, 0, len);
-                                FileMove.ReportProgress((int)sendByte);
+                                FileMove.ReportProgress(0, sendByte);
                             }
                             fswrite.Flush();
                             fswrite.Close();
