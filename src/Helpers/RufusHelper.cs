@@ -213,7 +213,8 @@ namespace RentaZo.Helpers
                         OnDeviceChanged();
                     }
                     DevBroadcastVolume volume = (DevBroadcastVolume)Marshal.PtrToStructure(lParam, typeof(DevBroadcastVolume));
-                    if ( OnDeviceRemoved != null )
+                    // Only a volume (device type 2) carries a drive mask.
+                    if ( OnDeviceRemoved != null && volume.DeviceType == 2 )
                     {
                         OnDeviceRemoved(Util.DriveMaskToLetter(volume.Mask));
                     }
