@@ -279,11 +279,9 @@ namespace RentaZo.Helpers
             Log.d("iExistLen", string.Format("{0}", iExistLen));
 
             //設定から速度監視周期を取得
-            double timoutLimit = mSpeedMonitoringTimeoutMs;
-            // Holds elapsed milliseconds: it is compared with the millisecond period and passed to
-            // CalculateDownloadSpeed as ms. With the 5000 ms default, the first speed check
-            // happens once 5000 ms have elapsed.
-            double totalSec = 0;
+            double timeoutLimit = mSpeedMonitoringTimeoutMs;
+            // With the 5000 ms default, the first speed check happens once 5000 ms have elapsed.
+            double elapsedMs = 0;
             double downloadSpeed = 0;
 
             try
@@ -331,19 +329,19 @@ namespace RentaZo.Helpers
                         //
 
                         //総ダウンロード時間
-                        totalSec = mDownloadItem.GetElapsedTime();
+                        elapsedMs = mDownloadItem.GetElapsedTime();
 
                         //ダウンロード速度
-                        downloadSpeed = CalculateDownloadSpeed(totalSec);
+                        downloadSpeed = CalculateDownloadSpeed(elapsedMs);
 
                         //監視周期ごとに速度をチェックする
-                        if (timoutLimit <= totalSec)
+                        if (timeoutLimit <= elapsedMs)
                         {
                             //コンソールに把握できるよう途中結果を標準出力する
                             PrintStatus(downloadSpeed);
 
                             //time out用の速度計算
-                            timoutLimit = totalSec + mSpeedMonitoringTimeoutMs;
+                            timeoutLimit = elapsedMs + mSpeedMonitoringTimeoutMs;
 
                             //ダウンロード速度が遅すぎ、最後のURLじゃなかったら、
                             //ダウンロードを途中でやめて、次のURLにトライする
