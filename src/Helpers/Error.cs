@@ -8,7 +8,7 @@ namespace RentaZo.Helpers
     {
         // 1xxx はアプリ基本レベルのエラー
         public static int ERR_DLL_NOT_FOUND = 1001;
-        public static int ERR_USB_DETTACHED = 1002;
+        public static int ERR_USB_DETACHED = 1002;
         public static int ERR_INSUFFICIENT_DISK_SPACE = 1003;
 
         // 2xxx はdevice-listレベルのエラー

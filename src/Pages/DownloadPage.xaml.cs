@@ -90,9 +90,9 @@ namespace RentaZo.Pages
         private async void ResumeDownloadWorker(object sender, DoWorkEventArgs e) {
             mResumeDownloader?.Cancel();
             mResumeDownloader = new ResumeDownloader();
-            mResumeDownloader.OnStarted += DownloadHelper_OnStarted;
-            mResumeDownloader.OnProgressChanged += DownloadHelper_OnProgressChanged;
-            mResumeDownloader.OnCompleted += DownloadHelper_OnCompleted;
+            mResumeDownloader.OnStarted += ResumeDownloader_OnStarted;
+            mResumeDownloader.OnProgressChanged += ResumeDownloader_OnProgressChanged;
+            mResumeDownloader.OnCompleted += ResumeDownloader_OnCompleted;
             bool ret = await mResumeDownloader.StartDownloadSync(App.getStorage().fwItem);
             Log.i("ResumeDownloadWorker", "done. ret = " + ret);
         }
@@ -101,12 +101,12 @@ namespace RentaZo.Pages
         /// contentLength is not used. The downloader reports percent, so the bar runs from 0 to 100
         /// during this state.
         /// </summary>
-        private void DownloadHelper_OnStarted(long contentLength) {
+        private void ResumeDownloader_OnStarted(long contentLength) {
             onSetMaximum(100);
             onChangeState(PAGE_STATE.STATE_DOWNLOAD);
         }
 
-        private void DownloadHelper_OnProgressChanged(int percent) {
+        private void ResumeDownloader_OnProgressChanged(int percent) {
             onChangeProgress(percent);
         }
 
@@ -114,7 +114,7 @@ namespace RentaZo.Pages
         /// The checker runs even after a failed download, because it is the step that shows the
         /// error dialog.
         /// </summary>
-        private void DownloadHelper_OnCompleted(string error) {
+        private void ResumeDownloader_OnCompleted(string error) {
             if (!string.IsNullOrEmpty(error)) {
                 isError = true;
             }
@@ -265,7 +265,7 @@ namespace RentaZo.Pages
         /// </summary>
         private void checkDownloadFile(object sender, DoWorkEventArgs e) {
             if (isError) {
-                showErrorDialog(this.usbDetached ? 1 : 0, this.usbDetached ? Error.ERR_USB_DETTACHED : Error.ERR_DOWNLOAD_FAILED);
+                showErrorDialog(this.usbDetached ? 1 : 0, this.usbDetached ? Error.ERR_USB_DETACHED : Error.ERR_DOWNLOAD_FAILED);
                 return;
             }
 

@@ -106,21 +106,21 @@ namespace RentaZo.Pages
         private async void getFwData()
         {
             var ver = versionComboBox.SelectedItem as Versions;
-            String longVer = ver.Version;
+            String version = ver.Version;
             if (ver.Version.Contains(LocalStringResource.GetInstance()["STR_BTN_SF_LATEST"]))
             {
                 // Removes the "latest" label so the plain version string is sent to the lookup.
-                longVer = longVer.Replace(LocalStringResource.GetInstance()["STR_BTN_SF_LATEST"], "");
+                version = version.Replace(LocalStringResource.GetInstance()["STR_BTN_SF_LATEST"], "");
             }
-            var deviceFwItem = await Config.GetDeviceFwItem(selectedDevice.Model, longVer);
+            var deviceFwItem = await Config.GetDeviceFwItem(selectedDevice.Model, version);
             Log.d("getFwData", deviceFwItem?.ToString());
             if (DeviceFwItem.isValid(deviceFwItem))
             {
-                bool isUpateFw = updateFW.IsChecked.Value;
+                bool isUpdateFw = updateFW.IsChecked.Value;
                 FwItem fwItem;
                 // Without a Recovery item, Normal is used even when Recovery is checked.
                 // storage.update still records the radio choice.
-                if (isUpateFw || deviceFwItem.Recovery == null)
+                if (isUpdateFw || deviceFwItem.Recovery == null)
                 {
                     fwItem = deviceFwItem.Normal;
                 }
@@ -130,7 +130,7 @@ namespace RentaZo.Pages
                 }
                 Storage storage = App.getStorage();
                 storage.fwItem = fwItem;
-                storage.update = isUpateFw;
+                storage.update = isUpdateFw;
                 
                 OnChangePage(PAGE_ID.SELECT_MEDIA);
             }

@@ -122,9 +122,9 @@ namespace RentaZo.Pages
 
         private void langComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            Language selectedLanuage = (Language)(sender as ComboBox).SelectedItem;
-            string lang = selectedLanuage.Locale;
-            App.getStorage().language = selectedLanuage;
+            Language selectedLanguage = (Language)(sender as ComboBox).SelectedItem;
+            string lang = selectedLanguage.Locale;
+            App.getStorage().language = selectedLanguage;
             LocalResources.ChangeCulture(lang);
         }
     }
