@@ -28,7 +28,7 @@ namespace RentaZo.Pages
         private BackgroundWorker extractFile, FileMove, mDownloadWorker, mDownloadChecker;
         private ResumeDownloader mResumeDownloader;
 
-        private long fileSize, extractedSizeTotal, compressedSize, CurrentfileSize, fileNums, sendSize;
+        private long fileSize, extractedSizeTotal, compressedSize, CurrentfileSize, copySizeTotal, sendSize;
         private string compressedFileName;
 
         private FwItem fwItem;
@@ -333,7 +333,7 @@ namespace RentaZo.Pages
             // scaled to its compressed size and added to the entries already finished. Example:
             // 4,000 of 8,000 bytes, compressed size 2,000, and 10,000 done before gives 11,000.
             // The clamp keeps the value within Maximum.
-            long progressSize = (long)(((double)(long)e.UserState / (double)CurrentfileSize) * compressedSize) + extractedSizeTotal;
+            long progressSize = (long)(((double)(long)e.UserState / CurrentfileSize) * compressedSize) + extractedSizeTotal;
             if (progressSize > fileSize) {
                 progressSize = fileSize;
             }
@@ -360,13 +360,10 @@ namespace RentaZo.Pages
 
 
                 string baseFolder = saveFolder.EndsWith(Path.DirectorySeparatorChar.ToString()) ? saveFolder : saveFolder + Path.DirectorySeparatorChar;
-                using (ZipFile zip1 = ZipFile.Read(path)) {
+                using (ZipFile zip = ZipFile.Read(path)) {
                     extractedSizeTotal = 0;
-                    long totalSize = zip1.Count;
-                    int currentIndex = 0;
-                    zip1.ExtractProgress += ZipExtractProgress;
-                    foreach (ZipEntry entry in zip1) {
-                        currentIndex++;
+                    zip.ExtractProgress += ZipExtractProgress;
+                    foreach (ZipEntry entry in zip) {
                         compressedFileName = entry.FileName;
                         compressedSize = entry.CompressedSize;
                         string entryPath = Path.GetFullPath(Path.Combine(saveFolder, entry.FileName));
@@ -393,8 +390,7 @@ namespace RentaZo.Pages
         private void ZipExtractProgress(object sender, ExtractProgressEventArgs e) {
             if (e.TotalBytesToTransfer > 0) {
                 CurrentfileSize = e.TotalBytesToTransfer;
-                long totalExtractSize = e.BytesTransferred;
-                extractFile.ReportProgress(0, totalExtractSize);
+                extractFile.ReportProgress(0, e.BytesTransferred);
             }
         }
 
@@ -414,8 +410,8 @@ namespace RentaZo.Pages
             // The byte count within the current file is added to sendSize, the sum of finished
             // files. Example: 3,000,000 finished plus 500,000 into the next gives 3,500,000.
             long progressSize = (long)e.UserState + sendSize;
-            if (progressSize > fileNums) {
-                progressSize = fileNums;
+            if (progressSize > copySizeTotal) {
+                progressSize = copySizeTotal;
             }
             onChangeProgress(progressSize);
         }
@@ -455,8 +451,8 @@ namespace RentaZo.Pages
                     filename = q.Length > 0 ? filename.Replace(q, "") : filename;
                     string path = Path.GetFullPath(Path.Combine(Directory.GetCurrentDirectory(), "temp", filename));
                     FileInfo fi = new FileInfo(path);
-                    fileNums = fi.Length;
-                    onSetMaximum(fileNums);
+                    copySizeTotal = fi.Length;
+                    onSetMaximum(copySizeTotal);
                     string copypath = Path.Combine(targetPath, fi.Name);
 
                     // The file is copied in 1 MiB chunks. Progress is reported after each chunk as
@@ -515,12 +511,12 @@ namespace RentaZo.Pages
 
                     DirectoryInfo dirInfo = new DirectoryInfo(path);
                     foreach (FileInfo file in dirInfo.GetFiles("*", SearchOption.AllDirectories)) {
-                        fileNums += file.Length;
+                        copySizeTotal += file.Length;
                     }
                     // Only the top-level files of Source_path are copied, each into targetPath
                     // under its own name.
                     FileInfo[] files = dirInfo.GetFiles();
-                    onSetMaximum(fileNums);
+                    onSetMaximum(copySizeTotal);
                     foreach (FileInfo file in files) {
                         string copypath = Path.Combine(targetPath, file.Name);
 

@@ -26,7 +26,7 @@ namespace RentaZo.Pages
             Storage storage = App.getStorage();
             // This expects SelectDevicePage to have stored deviceInfo, versionList and language
             // before this page is constructed.
-            selectedDevice = (DeviceInfo)storage.deviceInfo;
+            selectedDevice = storage.deviceInfo;
 
             versions.Clear();
             for (int i = 0; i < storage.versionList.Count; i++)
