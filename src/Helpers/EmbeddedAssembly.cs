@@ -25,7 +25,7 @@ namespace RentaZo.Helpers
                 dic = new Dictionary<string, Assembly>();
             }
 
-            byte[] ba = null;
+            byte[] assemblyBytes = null;
             Assembly asm = null;
 
             using (var stm = Assembly.GetExecutingAssembly().GetManifestResourceStream(embeddedResource))
@@ -35,11 +35,11 @@ namespace RentaZo.Helpers
                     throw new Exception(embeddedResource + " is not found in Embedded Resources.");
                 }
 
-                ba = new byte[(int)stm.Length];
-                stm.Read(ba, 0, (int)stm.Length);
+                assemblyBytes = new byte[(int)stm.Length];
+                stm.Read(assemblyBytes, 0, (int)stm.Length);
                 try
                 {
-                    asm = Assembly.Load(ba);
+                    asm = Assembly.Load(assemblyBytes);
                     // Dictionary.Add throws if an assembly with the same full name is registered
                     // twice.
                     dic.Add(asm.FullName, asm);
@@ -53,35 +53,35 @@ namespace RentaZo.Helpers
 
             // The temp copy is rewritten only when it is missing or its SHA-1 differs from the
             // resource, so an identical existing file is reused.
-            bool bl = false;
-            string s = "";
+            bool isSameFile = false;
+            string tempFile = "";
             using (var sha1 = new SHA1CryptoServiceProvider())
             {
-                var sa1 = BitConverter.ToString(sha1.ComputeHash(ba)).Replace("-", string.Empty);
-                s = Path.GetTempPath() + fileName;
-                if (File.Exists(s))
+                var resourceHash = BitConverter.ToString(sha1.ComputeHash(assemblyBytes)).Replace("-", string.Empty);
+                tempFile = Path.GetTempPath() + fileName;
+                if (File.Exists(tempFile))
                 {
-                    var bb = File.ReadAllBytes(s);
-                    var sa2 = BitConverter.ToString(sha1.ComputeHash(bb)).Replace("-", string.Empty);
-                    if (sa1 == sa2)
+                    var fileBytes = File.ReadAllBytes(tempFile);
+                    var fileHash = BitConverter.ToString(sha1.ComputeHash(fileBytes)).Replace("-", string.Empty);
+                    if (resourceHash == fileHash)
                     {
-                        bl = true;
+                        isSameFile = true;
                     }
                     else
                     {
-                        bl = false;
+                        isSameFile = false;
                     }
                 }
                 else
                 {
-                    bl = false;
+                    isSameFile = false;
                 }
             }
-            if (!bl)
+            if (!isSameFile)
             {
-                File.WriteAllBytes(s, ba);
+                File.WriteAllBytes(tempFile, assemblyBytes);
             }
-            asm = Assembly.LoadFile(s);
+            asm = Assembly.LoadFile(tempFile);
             dic.Add(asm.FullName, asm);
         }
 

@@ -124,10 +124,10 @@ namespace RentaZo.Helpers
             char letter;
             string drives = "ABCDEFGHIJKLMNOPQRSTUVWXYZ";
             int cnt = 0;
-            int pom = mask / 2;
-            while ( pom != 0 )
+            int rest = mask / 2;
+            while ( rest != 0 )
             {
-                pom = pom / 2;
+                rest = rest / 2;
                 cnt++;
             }
             if ( cnt < drives.Length )
