@@ -156,8 +156,9 @@ namespace RentaZo.Helpers
                         else if ( dataStruct.dwData.ToInt32() == 0x2004 )
                         {
                             message = (RufusMessage)Marshal.PtrToStructure(dataStruct.lpData, typeof(RufusMessage));
-                            // Index 9 makes the library reformat instead of raising OnFormatError.
-                            if ( message.index == 9 )
+                            // A drive that can't be quick-formatted is reformatted instead of raising
+                            // OnFormatError.
+                            if ( message.index == (int)FILE_SYSTEM_CALLBACK_COMMAND.FCC_CANT_QUICK_FORMAT )
                             {
                                 Log.e("Rufus", "ERROR!!!!!!! Do Reformat!!!!!!");
                                 mRufusWrapper.reformat(mWindowHandle);
